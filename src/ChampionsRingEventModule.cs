@@ -1,0 +1,161 @@
+using BepInEx;
+using BepInEx.Configuration;
+using EntityStates.Missions.Arena.NullWard;
+using RoR2.Artifacts;
+using RoR2.Networking;
+using RoR2;
+using System.Linq;
+using UnityEngine.Networking;
+using UnityEngine;
+using RoR2.Orbs;
+using ShareSuite;
+
+namespace ChampionsRingCore
+{
+    public class ChampionsRingEventModule : BaseUnityPlugin
+    {
+
+        /// <summary>
+        /// Hooks the arena ward's active phase: an event is picked and run when the challenge
+        /// starts, and undone when it ends.
+        /// </summary>
+        public static void Awake()
+        {
+            On.EntityStates.Missions.Arena.NullWard.Active.OnEnter += (orig, self) =>
+            {
+                orig(self);
+                if (ChampionsRingCore.eventEnable.Value)
+                {
+                    //Get Center of the group.
+                    Vector3 center = new Vector3(0f, 0f, 0f);
+                    // Only connected players with a master and a live body count toward the sum.
+                    for (int i = 0; i < PlayerCharacterMasterController.instances.Count; i++)
+                    {
+                        if (PlayerCharacterMasterController.instances[i].isConnected && !!(bool)PlayerCharacterMasterController.instances[i].master && PlayerCharacterMasterController.instances[i].master.GetBody() != null)
+                        {
+                            center += PlayerCharacterMasterController.instances[i].master.GetBody().transform.position;
+                        }
+                    }
+                    // This divides by every player instance, including ones skipped above, so with
+                    // two players of whom one has no body, the center ends up halfway between that
+                    // body and the world origin.
+                    center /= PlayerCharacterMasterController.instances.Count;
+                    // Raises the spawn point 30 units so the drones appear above the group.
+                    center.y += 30f;
+                    //Select Event.
+                    if (!ChampionsRingCore.forceEvent)
+                    {
+                        // Throws when possibleEvents is empty, which happens if every event toggle
+                        // is off while events are enabled.
+                        ChampionsRingCore.currentEvent = ChampionsRingCore.possibleEvents[ChampionsRingCore.eventRNG.RangeInt(0, ChampionsRingCore.possibleEvents.Count)];
+                    }
+                    else
+                    {
+                        // A forced event keeps whatever currentEvent was set beforehand and is
+                        // used once only.
+                        ChampionsRingCore.forceEvent = false;
+                    }
+                    //Execute Event.
+                    switch ((int)ChampionsRingCore.currentEvent)
+                    {
+                        case -1:
+                            Debug.Log("ChampionsRingCore - No event Index");
+                            break;
+
+                        case 0:
+                            //MeteorDrone.
+                            Chat.SendBroadcastChat(new Chat.SimpleChatMessage { baseToken = "The weak should fear the strong." }); // Notification
+                            // Each event adds one share credit to ShareSuite's void field loot.
+                            ShareSuite.ShareSuite.VoidFieldLootCredit.Value++; // x1 share credit.
+
+                            GameObject drone = MasterCatalog.FindMasterPrefab("EquipmentDroneMaster");
+                            // The two drones are placed 10 units apart along z. The first gets 10
+                            // BoostDamage stacks and the second gets 4.
+                            GameObject droneP1 = Object.Instantiate(drone, center + new Vector3(0f, 0f, -5f), Quaternion.identity);
+                            CharacterMaster component = droneP1.GetComponent<CharacterMaster>();
+                            NetworkServer.Spawn(droneP1);
+                            component.SpawnBody(drone.GetComponent<CharacterMaster>().bodyPrefab, center + new Vector3(0f, 0f, -5f), Quaternion.identity);
+                            component.teamIndex = TeamIndex.Monster;
+                            component.GetBody().teamComponent.teamIndex = TeamIndex.Monster;
+                            component.GetBody().inventory.SetEquipmentIndex(EquipmentIndex.Fruit);
+                            component.GetBody().inventory.GiveItem(ItemIndex.BoostDamage, 10);
+
+                            GameObject droneP2 = Object.Instantiate(drone, center + new Vector3(0f, 0f, 5f), Quaternion.identity);
+                            CharacterMaster component2 = droneP2.GetComponent<CharacterMaster>();
+                            NetworkServer.Spawn(droneP2);
+                            component2.SpawnBody(drone.GetComponent<CharacterMaster>().bodyPrefab, center + new Vector3(0f, 0f, 5f), Quaternion.identity);
+                            component2.teamIndex = TeamIndex.Monster;
+                            component2.GetBody().teamComponent.teamIndex = TeamIndex.Monster;
+                            component2.GetBody().inventory.SetEquipmentIndex(EquipmentIndex.Fruit);
+                            component2.GetBody().inventory.GiveItem(ItemIndex.BoostDamage, 4);
+                            break;
+
+                        case 1:
+                            //Time Warp.
+                            Chat.SendBroadcastChat(new Chat.SimpleChatMessage { baseToken = "Time Warps around you." });
+                            ShareSuite.ShareSuite.VoidFieldLootCredit.Value++;
+                            // The command is issued as the first player instance, so at least one
+                            // player must exist.
+                            Console.instance.SubmitCmd(PlayerCharacterMasterController.instances[0].networkUser, "time_scale 1.5");
+
+                            break;
+
+
+                    }
+                    
+                }
+                else
+                {
+                    ChampionsRingCore.currentEvent = ChampionsRingCore.EventIndex.None;
+                }
+            };
+
+
+            On.EntityStates.Missions.Arena.NullWard.Active.OnExit += (orig, self) =>
+            {
+                orig(self);
+                // Case 0 has no statements, so the drone event also falls through to the time
+                // reset.
+                switch ((int)ChampionsRingCore.currentEvent)
+                {
+                    case -1:
+                        break;
+                    case 0:
+                    case 1:
+                        Chat.SendBroadcastChat(new Chat.SimpleChatMessage { baseToken = "Time returns to normal." });
+                        // The reset value is 1.3, not 1.0.
+                        Console.instance.SubmitCmd(PlayerCharacterMasterController.instances[0].networkUser, "time_scale 1.3");
+                        break;
+                    default:
+                        break;
+                }
+                // Cleared after every challenge so a later OnExit does not repeat the reset.
+                ChampionsRingCore.currentEvent = ChampionsRingCore.EventIndex.None;
+                Debug.Log("ChampionsRingCore - Excecuted OnExit() code succesfully");
+            };
+
+        }
+
+        /// <summary>
+        /// Builds the event pool from the config toggles. Calling this more than once adds
+        /// duplicates, which raises the chance of those events being picked.
+        /// </summary>
+        public static void Start()
+        {
+            if (ChampionsRingCore.eventEnable.Value)
+            {
+                if (ChampionsRingCore.eventMeteor1.Value)
+                {
+                    ChampionsRingCore.possibleEvents.Add(ChampionsRingCore.EventIndex.MeteorDrone);
+                    Debug.Log("Champions Ring Core - Event Added - Meteor Drone");
+                }
+                if (ChampionsRingCore.eventTime1.Value)
+                {
+                    ChampionsRingCore.possibleEvents.Add(ChampionsRingCore.EventIndex.TimeDistort);
+                    Debug.Log("Champions Ring Core - Event Added - Time Distort");
+                }
+            }
+        }
+
+    }
+}
