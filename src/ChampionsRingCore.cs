@@ -8,7 +8,6 @@ using EntityStates.NewtMonster;
 using R2API;
 using R2API.Utils;
 using RoR2;
-using RoR2.Networking;
 using ShareSuite;
 using UnityEngine;
 using UnityEngine.Networking;
@@ -770,7 +769,7 @@ namespace ChampionsRingCore
                 // IndexOutOfRangeException.
                 for (int i = 0; i < (parse.Length - 1); i++) {
                     if (parse.Substring(i, 1) == ";") {
-                        for (int j = i + 1; j < (parse.Length - 1); j++) {
+                        for (int j = i + 1; j < parse.Length; j++) {
                             if (parse.Substring(j, 1) == ";") {
                                 Debug.Log("Parsing Item ID - " + parse.Substring(i + 1, j - i - 1).ToString());
                                 Debug.Log("Parsed ID as ItemIndex - " + (ItemIndex)Int32.Parse(parse.Substring(i + 1, j - i - 1)));
@@ -803,7 +802,7 @@ namespace ChampionsRingCore
                 parse = championTiersEnemy.Value;
                 for (int i = 0; i < (parse.Length - 1); i++) {
                     if (parse.Substring(i, 1) == ";") {
-                        for (int j = i + 1; j < (parse.Length - 1); j++) {
+                        for (int j = i + 1; j < parse.Length; j++) {
                             if (parse.Substring(j, 1) == ";") {
                                 Debug.Log("Parsing Item ID - " + parse.Substring(i + 1, j - i - 1).ToString());
                                 Debug.Log("Parsed ID as ItemIndex - " + (ItemIndex)Int32.Parse(parse.Substring(i + 1, j - i - 1)));
@@ -1787,6 +1786,8 @@ namespace ChampionsRingCore
                 self.degenTickFrequency *= ChampionsRingCore.degenFrequency.Value;
             };
             #endregion
+            // Added after the vent hooks above, so an event's credit lands on top of the vent's.
+            ChampionsRingEventModule.Awake();
         }
 
         /// <summary>
@@ -1825,6 +1826,11 @@ namespace ChampionsRingCore
             buffWard.interval = 0.2f;
             buffWard.Networkradius = warbanner.GetComponent<BuffWard>().Networkradius;
             buffWard.expireDuration = System.Convert.ToSingle(bannerTime);
+            // Each spawned copy scales itself, indicator included, by its radius over this one.
+            SyncWardSize syncWardSize = newObject.AddComponent<SyncWardSize>();
+            syncWardSize.target = newObject;
+            syncWardSize.ward = buffWard;
+            syncWardSize.defaultRadius = buffWard.Networkradius;
             Debug.Log("ChampionsRingCore - Added BuffWard...");
 
             Debug.Log("ChampionsRingCore - Created newObject successfully! - " + newObject);
@@ -1837,6 +1843,7 @@ namespace ChampionsRingCore
             UnityEngine.Object.Destroy(newObject);
 
             Debug.Log("ChampionsRingCore - Created scanner prefab successfully! - " + scannerWard);
+            ChampionsRingEventModule.Start();
         }
     }
 }

@@ -1,13 +1,10 @@
 using BepInEx;
 using BepInEx.Configuration;
 using EntityStates.Missions.Arena.NullWard;
-using RoR2.Artifacts;
-using RoR2.Networking;
 using RoR2;
 using System.Linq;
 using UnityEngine.Networking;
 using UnityEngine;
-using RoR2.Orbs;
 using ShareSuite;
 
 namespace ChampionsRingCore
