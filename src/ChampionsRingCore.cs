@@ -1256,6 +1256,7 @@ namespace ChampionsRingCore
 
                             PlayerCharacterMasterController.instances[i].master.inventory.RemoveItem(ItemIndex.HealthDecay, seedHealthDecay);
                             PlayerCharacterMasterController.instances[i].master.inventory.RemoveItem((ItemIndex)99, 1);
+                            PlayerCharacterMasterController.instances[i].master.inventory.RemoveItem((ItemIndex)100, 9);
                             Debug.Log("ChampionsRingCore - Player " + i + ": removed halcyon effect");
                         }
                     }
