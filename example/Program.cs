@@ -15,11 +15,17 @@ PlayerLoop.Frame();
 Run run = new Run(20201214UL);
 run.Start();
 
-const int ticksBetweenLines = 50;
+// The run plays a second (50 fixed updates) before the first line and after each line.
+PlaySecond();
 string line;
 while((line = System.Console.ReadLine()) != null) {
     RoR2.Console.instance.SubmitCmd(PlayerCharacterMasterController.instances[0].networkUser, line);
-    for(int i = 0; i < ticksBetweenLines; i++) {
+    PlaySecond();
+}
+
+void PlaySecond()
+{
+    for(int i = 0; i < 50; i++) {
         run.FixedUpdate();
     }
 }
