@@ -8,7 +8,6 @@ namespace EntityStates
     public class EntityState
     {
         public EntityStateMachine outer;
-        protected GameObject gameObject => outer.gameObject;
         protected T GetComponent<T>() => outer.GetComponent<T>();
         public virtual void OnEnter() { }
         public virtual void OnExit() { }

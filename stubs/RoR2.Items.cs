@@ -102,13 +102,12 @@ namespace RoR2
     public class PickupDef
     {
         public ItemIndex itemIndex;
-        public EquipmentIndex equipmentIndex;
     }
 
     public static class PickupCatalog
     {
         public static PickupIndex FindPickupIndex(ItemIndex itemIndex) => new PickupIndex(itemIndex);
-        public static PickupDef GetPickupDef(PickupIndex pickupIndex) => new PickupDef { itemIndex = pickupIndex.itemIndex, equipmentIndex = pickupIndex.equipmentIndex };
+        public static PickupDef GetPickupDef(PickupIndex pickupIndex) => new PickupDef { itemIndex = pickupIndex.itemIndex };
     }
 
     public class Inventory : MonoBehaviour

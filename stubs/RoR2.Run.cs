@@ -168,8 +168,6 @@ namespace RoR2
     public struct ConCommandArgs
     {
         public List<string> userArgs;
-        public NetworkUser sender;
-        public string commandName;
 
         public int Count => userArgs.Count;
 
@@ -223,7 +221,7 @@ namespace RoR2
                 return;
             }
             try {
-                command(new ConCommandArgs { userArgs = words.Skip(1).ToList(), sender = sender, commandName = words[0] });
+                command(new ConCommandArgs { userArgs = words.Skip(1).ToList() });
             } catch(Exception e) {
                 Exception error = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
                 Debug.LogError("Command \"" + words[0] + "\" failed: " + error.GetType().Name + ": " + error.Message);

@@ -105,22 +105,13 @@ namespace RoR2
     public class ShopTerminalBehavior : MonoBehaviour
     {
         public PickupIndex pickupIndex = new PickupIndex(ItemIndex.None);
-        public bool hidden;
-        public bool hasBeenPurchased;
 
-        public void SetPickupIndex(PickupIndex newPickupIndex, bool newHidden = false) => On.HookChain.Wrap(On.RoR2.ShopTerminalBehavior.setPickupIndex, (On.RoR2.ShopTerminalBehavior.orig_SetPickupIndex)((s, p, h) => { s.pickupIndex = p; s.hidden = h; }), (h, o) => (s, p, n) => h(o, s, p, n))(this, newPickupIndex, newHidden);
+        public void SetPickupIndex(PickupIndex newPickupIndex, bool newHidden = false) => On.HookChain.Wrap(On.RoR2.ShopTerminalBehavior.setPickupIndex, (On.RoR2.ShopTerminalBehavior.orig_SetPickupIndex)((s, p, h) => s.pickupIndex = p), (h, o) => (s, p, n) => h(o, s, p, n))(this, newPickupIndex, newHidden);
 
         public void SetNoPickup() => On.HookChain.Wrap(On.RoR2.ShopTerminalBehavior.setNoPickup, (On.RoR2.ShopTerminalBehavior.orig_SetNoPickup)(s => s.pickupIndex = new PickupIndex(ItemIndex.None)), (h, o) => s => h(o, s))(this);
 
         /// <summary>A bought terminal is no longer available.</summary>
-        public void SetHasBeenPurchased(bool newHasBeenPurchased) => On.HookChain.Wrap(On.RoR2.ShopTerminalBehavior.setHasBeenPurchased, (On.RoR2.ShopTerminalBehavior.orig_SetHasBeenPurchased)((s, b) => s.SetHasBeenPurchasedBody(b)), (h, o) => (s, b) => h(o, s, b))(this, newHasBeenPurchased);
-        void SetHasBeenPurchasedBody(bool newHasBeenPurchased)
-        {
-            hasBeenPurchased = newHasBeenPurchased;
-            if(newHasBeenPurchased) {
-                GetComponentInParent<PurchaseInteraction>().available = false;
-            }
-        }
+        public void SetHasBeenPurchased(bool newHasBeenPurchased) => On.HookChain.Wrap(On.RoR2.ShopTerminalBehavior.setHasBeenPurchased, (On.RoR2.ShopTerminalBehavior.orig_SetHasBeenPurchased)((s, b) => s.GetComponentInParent<PurchaseInteraction>().available = !b), (h, o) => (s, b) => h(o, s, b))(this, newHasBeenPurchased);
     }
 
     public class SceneExitController : MonoBehaviour
@@ -141,8 +132,6 @@ namespace RoR2
 
     public class HoldoutZoneController : MonoBehaviour
     {
-        public float currentRadius = 20f;
-
         /// <summary>Counts the players whose bodies are alive.</summary>
         public int CountLivingPlayers() => On.HookChain.Wrap(On.RoR2.HoldoutZoneController.countLivingPlayers, (On.RoR2.HoldoutZoneController.orig_CountLivingPlayers)(s => PlayerCharacterMasterController.instances.Count(p => p.master.GetBody() && p.master.GetBody().healthComponent.alive)), (h, o) => s => h(o, s))(this);
 
