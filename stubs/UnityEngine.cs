@@ -44,6 +44,7 @@ namespace UnityEngine
             }
             Object copy = (Object)original.MemberwiseClone();
             copy.destroyed = false;
+            GameObject.CopyData(copy, new Dictionary<Object, Object>());
             return copy;
         }
 
@@ -126,9 +127,7 @@ namespace UnityEngine
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();
             GameObject copy = CopyTree(this, null, map);
             foreach(Component component in map.Values.OfType<Component>().Where(c => !(c is Transform))) {
-                foreach(FieldInfo field in Fields(component.GetType())) {
-                    field.SetValue(component, Remap(field.GetValue(component), map));
-                }
+                CopyData(component, map);
             }
             foreach(Component component in map.Values.OfType<Component>().ToArray()) {
                 if(wake && !(component is Transform)) {
@@ -161,6 +160,13 @@ namespace UnityEngine
 
         /// <summary>References inside the copy point at the copies; lists and arrays are copied
         /// by value, as the engine copies serialized data.</summary>
+        internal static void CopyData(Object copy, Dictionary<Object, Object> map)
+        {
+            foreach(FieldInfo field in Fields(copy.GetType())) {
+                field.SetValue(copy, Remap(field.GetValue(copy), map));
+            }
+        }
+
         static object Remap(object value, Dictionary<Object, Object> map)
         {
             if(value is Object target) {
