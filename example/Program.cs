@@ -1,6 +1,6 @@
 // The host's part, as the game and BepInEx play it: creates the players (two unless a number is
 // given), loads the plugin (Awake, then Start), starts a run, then submits each line of standard
-// input to the game console, advancing the run's fixed updates between lines.
+// input to the game console; the run plays a second before the first line and after each line.
 using RoR2;
 using UnityEngine;
 

@@ -31,8 +31,7 @@ namespace R2API
             GameObject clone = g.Copy(false);
             clone.name = nameToSet;
             foreach(Transform t in clone.transform.Tree()) {
-                GameObject.live.Remove(t.gameObject);
-                t.gameObject.isPrefab = true;
+                t.gameObject.MarkPrefab();
             }
             return clone;
         }

@@ -75,8 +75,9 @@ namespace RoR2
                 GameObject ward = new GameObject("NullSafeZone");
                 Track(ward);
                 ward.AddComponent<BuffWard>().radius = 15f;
-                new GameObject("NullWardStateMachine").transform.parent = ward.transform;
-                ward.transform.Find("NullWardStateMachine").gameObject.AddComponent<EntityStateMachine>();
+                GameObject machine = new GameObject("NullWardStateMachine");
+                machine.transform.parent = ward.transform;
+                machine.AddComponent<EntityStateMachine>();
                 GameObject controller = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("prefabs/networkedobjects/missioncontroller/ArenaMissionController"));
                 Track(controller);
                 controller.GetComponent<ArenaMissionController>().nullWards = new[] { ward };

@@ -97,9 +97,15 @@ namespace UnityEngine
         /// <summary>A placeholder asset: its components are not woken until a copy is made.</summary>
         internal static GameObject Prefab(string name)
         {
-            GameObject prefab = new GameObject(name) { isPrefab = true };
-            live.Remove(prefab);
+            GameObject prefab = new GameObject(name);
+            prefab.MarkPrefab();
             return prefab;
+        }
+
+        internal void MarkPrefab()
+        {
+            isPrefab = true;
+            live.Remove(this);
         }
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));

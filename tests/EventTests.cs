@@ -9,17 +9,10 @@ namespace ChampionsRingCore.Tests
     [Collection("Game")]
     public class EventTests
     {
-        static EntityStateMachine NewArena()
-        {
-            Game.NewRun();
-            Run.instance.AdvanceStage("arena");
-            return ArenaMissionController.instance.nullWards[0].GetComponentInChildren<EntityStateMachine>();
-        }
-
         [Fact]
         public void VentStartRunsAnEventFromThePoolAndVentEndUndoesIt()
         {
-            EntityStateMachine ward = NewArena();
+            EntityStateMachine ward = Game.NewArena();
             ChampionsRingCore.forceEvent = false;
             string start = Game.Output(() => ward.SetNextState(new Active()));
             Assert.Contains(ChampionsRingCore.currentEvent, new[] { ChampionsRingCore.EventIndex.MeteorDrone, ChampionsRingCore.EventIndex.TimeDistort });
@@ -35,7 +28,7 @@ namespace ChampionsRingCore.Tests
         [Fact]
         public void ForcedEventsRunOnceWithTheirEffects()
         {
-            EntityStateMachine ward = NewArena();
+            EntityStateMachine ward = Game.NewArena();
             Game.Command("force_event 0");
             string meteor = Game.Output(() => ward.SetNextState(new Active()));
             Assert.Contains("[Chat] The weak should fear the strong.", meteor);

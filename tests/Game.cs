@@ -44,6 +44,14 @@ namespace ChampionsRingCore.Tests
             return run;
         }
 
+        /// <summary>A new run moved into the arena; returns its null ward's state machine.</summary>
+        public static EntityStateMachine NewArena()
+        {
+            NewRun();
+            Run.instance.AdvanceStage("arena");
+            return ArenaMissionController.instance.nullWards[0].GetComponentInChildren<EntityStateMachine>();
+        }
+
         public static CharacterMaster Player(int index) => PlayerCharacterMasterController.instances[index].master;
         public static Inventory Items(int index) => Player(index).inventory;
 

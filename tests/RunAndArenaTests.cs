@@ -23,10 +23,8 @@ namespace ChampionsRingCore.Tests
         static EntityStateMachine Arena()
         {
             C.eventEnable.Value = false;
-            Game.NewRun();
             C.exitTime = false;
-            R.AdvanceStage("arena");
-            return ArenaMissionController.instance.nullWards[0].GetComponentInChildren<EntityStateMachine>();
+            return Game.NewArena();
         }
 
         static string Vent(EntityStateMachine w) => Game.Output(() => w.SetNextState(new Active()));
