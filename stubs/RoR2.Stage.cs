@@ -64,11 +64,15 @@ namespace RoR2
 
         public Option[] options = new Option[0];
 
-        /// <summary>Offers every item the activator holds that is not hidden.</summary>
+        /// <summary>Offers every item the activator holds that is not hidden; offers nothing without an activator, body or inventory.</summary>
         public void SetOptionsFromInteractor(Interactor activator) => On.HookChain.Wrap(On.RoR2.PickupPickerController.setOptionsFromInteractor, (On.RoR2.PickupPickerController.orig_SetOptionsFromInteractor)((s, a) => s.SetOptionsFromInteractorBody(a)), (h, o) => (s, a) => h(o, s, a))(this, activator);
         void SetOptionsFromInteractorBody(Interactor activator)
         {
-            Inventory inventory = activator.GetComponent<CharacterBody>().inventory;
+            CharacterBody body = activator ? activator.GetComponent<CharacterBody>() : null;
+            Inventory inventory = body ? body.inventory : null;
+            if(!inventory) {
+                return;
+            }
             SetOptionsServer(inventory.itemAcquisitionOrder.Where(i => !ItemCatalog.GetItemDef(i).hidden).Select(i => new Option { pickupIndex = new PickupIndex(i), available = true }).ToArray());
         }
 

@@ -222,6 +222,10 @@ namespace ChampionsRingCore.Tests
         {
             PickupPickerController picker = Scrapper();
             Assert.Equal(new[] { LunarDagger, Red }, Scrap(picker));
+            // A stray interactor without a body, or none, leaves the options as they are.
+            Assert.Contains("No body.", Game.Output(() => picker.SetOptionsFromInteractor(new GameObject("Stray").AddComponent<Interactor>())));
+            Assert.Contains("No activator.", Game.Output(() => picker.SetOptionsFromInteractor(null)));
+            Assert.Equal(new[] { LunarDagger, Red }, picker.options.Select(o => o.pickupIndex.itemIndex));
             // Only the call right after is replaced.
             picker.SetOptionsServer(new PickupPickerController.Option[0]);
             Assert.Empty(picker.options);
