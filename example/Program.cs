@@ -15,7 +15,6 @@ PlayerLoop.Frame();
 Run run = new Run(20201214UL);
 run.Start();
 
-// The run plays a second (50 fixed updates) before the first line and after each line.
 PlaySecond();
 string line;
 while((line = System.Console.ReadLine()) != null) {
@@ -23,6 +22,7 @@ while((line = System.Console.ReadLine()) != null) {
     PlaySecond();
 }
 
+// One second: 50 fixed updates.
 void PlaySecond()
 {
     for(int i = 0; i < 50; i++) {

@@ -132,11 +132,12 @@ namespace UnityEngine
         {
             Dictionary<Object, Object> map = new Dictionary<Object, Object>();
             GameObject copy = CopyTree(this, null, map);
-            foreach(Component component in map.Values.OfType<Component>().Where(c => !(c is Transform))) {
+            Component[] copied = map.Values.OfType<Component>().Where(c => !(c is Transform)).ToArray();
+            foreach(Component component in copied) {
                 CopyData(component, map);
             }
-            foreach(Component component in map.Values.OfType<Component>().ToArray()) {
-                if(wake && !(component is Transform)) {
+            if(wake) {
+                foreach(Component component in copied) {
                     PlayerLoop.Wake(component);
                 }
             }
