@@ -312,7 +312,7 @@ namespace ChampionsRingCore
                     if(args.GetArgInt(0) < PlayerCharacterMasterController.instances.Count) {
                         ChampionsRingCore.slain[args.GetArgInt(0)] = false;
 
-                        PlayerCharacterMasterController.instances[args.GetArgInt(0)].master.Respawn(PlayerCharacterMasterController.instances[args.GetArgInt(0)].master.GetBody().footPosition, new Quaternion(0, 0, 0, 0), true);
+                        PlayerCharacterMasterController.instances[args.GetArgInt(0)].master.Respawn(PlayerCharacterMasterController.instances[args.GetArgInt(0)].master.GetBody() ? PlayerCharacterMasterController.instances[args.GetArgInt(0)].master.GetBody().footPosition : PlayerCharacterMasterController.instances[args.GetArgInt(0)].master.deathFootPosition, new Quaternion(0, 0, 0, 0), true);
 
                         Debug.Log("ChampionsRingCore - Unslayed player " + args.GetArgInt(0).ToString() + ": " + PlayerCharacterMasterController.instances[args.GetArgInt(0)].master.GetBody().GetUserName());
                     } else {
@@ -514,7 +514,9 @@ namespace ChampionsRingCore
             try {
                 for(int i = 0; i < PlayerCharacterMasterController.instances.Count; i++) {
                     Debug.Log("isConnected of player " + i + " is " + PlayerCharacterMasterController.instances[i].isConnected);
-                    Debug.Log(PlayerCharacterMasterController.instances[i].master.GetBody().transform.position);
+                    if(PlayerCharacterMasterController.instances[i].master.hasBody) {
+                        Debug.Log(PlayerCharacterMasterController.instances[i].master.GetBody().transform.position);
+                    }
                 }
             } catch (Exception e) {
                 Debug.Log("ChampionsRingCore - Command error:");
@@ -982,16 +984,17 @@ namespace ChampionsRingCore
                 }
 
 
-                // Boss position is the summed positions of players with bodies, divided by the
-                // instance count, raised 50 units. Two players at heights 0 and 10 give 5 + 50 =
-                // 55.
+                // Boss position is the summed positions of players with bodies, divided by their
+                // count, raised 50 units. Two players at heights 0 and 10 give 5 + 50 = 55.
                 Vector3 bossSpawnPos = new Vector3(0, 0, 0);
+                int counted = 0;
                 for(int i = 0; i < PlayerCharacterMasterController.instances.Count; i++) {
                     if(PlayerCharacterMasterController.instances[i].isConnected && PlayerCharacterMasterController.instances[i].master && PlayerCharacterMasterController.instances[i].master.GetBody() != null) {
                         bossSpawnPos += PlayerCharacterMasterController.instances[i].master.GetBody().transform.position;
+                        counted++;
                     }
                 }
-                bossSpawnPos /= PlayerCharacterMasterController.instances.Count;
+                bossSpawnPos /= Math.Max(counted, 1);
                 bossSpawnPos.y += 50f;
 
                 if(useBoss && cellVentsCompleted == 9) {
@@ -1226,9 +1229,9 @@ namespace ChampionsRingCore
                 if(ChampionsRingCore.yellowPrinters) {
                     SpawnCard yprinterspawner = Resources.Load<SpawnCard>("SpawnCards/InteractableSpawnCard/iscDuplicatorWild");
                     // Like the chest card, this sets the price on the prefab, so every later spawn
-                    // from the card shares the three-green cost.
-                    yprinterspawner.prefab.GetComponent<PurchaseInteraction>().cost = 3;
-                    yprinterspawner.prefab.GetComponent<PurchaseInteraction>().costType = CostTypeIndex.GreenItem;
+                    // from the card shares the configured cost.
+                    yprinterspawner.prefab.GetComponent<PurchaseInteraction>().cost = yellowCostNum;
+                    yprinterspawner.prefab.GetComponent<PurchaseInteraction>().costType = yellowCost;
                     yprinterspawner.DoSpawn(new Vector3(-84.5f, -23.8f, -5.7f), Quaternion.Euler(new Vector3(0f, 0f, 0f)), new DirectorSpawnRequest(yprinterspawner, placementRule, new Xoroshiro128Plus(0uL)));
                     yprinterspawner.DoSpawn(new Vector3(-88.8f, -24.4f, -7.9f), Quaternion.Euler(new Vector3(0f, 0f, 0f)), new DirectorSpawnRequest(yprinterspawner, placementRule, new Xoroshiro128Plus(0uL)));
                     yprinterspawner.DoSpawn(new Vector3(-124.4f, -24.2f, -4.1f), Quaternion.Euler(new Vector3(0.1f, 90f, 0.1f)), new DirectorSpawnRequest(yprinterspawner, placementRule, new Xoroshiro128Plus(0uL)));
@@ -1451,7 +1454,7 @@ namespace ChampionsRingCore
                     }
 
                     GenericPickupController pickupController = self.InvokeMethod<GenericPickupController>("FindPickupController", self.InvokeMethod<Ray>("GetAimRay"), 10f, 30f, true, (self.equipmentIndex == EquipmentIndex.Recycle));
-                    PickupIndex recycleItem = pickupController.pickupIndex;
+                    PickupIndex recycleItem = pickupController ? pickupController.pickupIndex : PickupIndex.none;
                     bool a = true;
 
                     // Recycling a lunar pickup is refused by reporting the activation as
@@ -1504,8 +1507,8 @@ namespace ChampionsRingCore
                             }
                             if(yellowPrinters && focusPrinters) {
                                 SpawnCard yprinterspawner = Resources.Load<SpawnCard>("SpawnCards/InteractableSpawnCard/iscDuplicatorWild");
-                                yprinterspawner.prefab.GetComponent<PurchaseInteraction>().cost = 3;
-                                yprinterspawner.prefab.GetComponent<PurchaseInteraction>().costType = CostTypeIndex.GreenItem;
+                                yprinterspawner.prefab.GetComponent<PurchaseInteraction>().cost = yellowCostNum;
+                                yprinterspawner.prefab.GetComponent<PurchaseInteraction>().costType = yellowCost;
                                 yprinterspawner.DoSpawn(new Vector3(-107.7f, -24.3f, -5.6f), Quaternion.Euler(new Vector3(0f, 0f, 0f)), new DirectorSpawnRequest(yprinterspawner, placementRule, new Xoroshiro128Plus(0uL)));
                             }
 
@@ -1645,7 +1648,7 @@ namespace ChampionsRingCore
                             // Every phase of the final fight adds diosPerPhase ExtraLife to each
                             // player with a master.
                             PlayerCharacterMasterController.instances[i].master.inventory.GiveItem(ItemIndex.ExtraLife, diosPerPhase.Value);
-                            Debug.Log("ChampionsRingCore - Gave Dio's to " + PlayerCharacterMasterController.instances[i].master.GetBody().GetUserName());
+                            Debug.Log("ChampionsRingCore - Gave Dio's to " + PlayerCharacterMasterController.instances[i].GetDisplayName());
                         }
                     }
                 } catch(Exception e) {
@@ -1660,7 +1663,7 @@ namespace ChampionsRingCore
                     for(int i = 0; i < PlayerCharacterMasterController.instances.Count; i++) {
                         if(PlayerCharacterMasterController.instances[i].master) {
                             PlayerCharacterMasterController.instances[i].master.inventory.GiveItem(ItemIndex.ExtraLife, diosPerPhase.Value);
-                            Debug.Log("ChampionsRingCore - Gave Dio's to " + PlayerCharacterMasterController.instances[i].master.GetBody().GetUserName());
+                            Debug.Log("ChampionsRingCore - Gave Dio's to " + PlayerCharacterMasterController.instances[i].GetDisplayName());
                         }
                     }
                 } catch(Exception e) {
@@ -1675,7 +1678,7 @@ namespace ChampionsRingCore
                     for(int i = 0; i < PlayerCharacterMasterController.instances.Count; i++) {
                         if(PlayerCharacterMasterController.instances[i].master) {
                             PlayerCharacterMasterController.instances[i].master.inventory.GiveItem(ItemIndex.ExtraLife, diosPerPhase.Value);
-                            Debug.Log("ChampionsRingCore - Gave Dio's to " + PlayerCharacterMasterController.instances[i].master.GetBody().GetUserName());
+                            Debug.Log("ChampionsRingCore - Gave Dio's to " + PlayerCharacterMasterController.instances[i].GetDisplayName());
                         }
                     }
                 } catch(Exception e) {
@@ -1690,7 +1693,7 @@ namespace ChampionsRingCore
                     for(int i = 0; i < PlayerCharacterMasterController.instances.Count; i++) {
                         if(PlayerCharacterMasterController.instances[i].master && PlayerCharacterMasterController.instances[i].master.inventory) {
                             PlayerCharacterMasterController.instances[i].master.inventory.GiveItem(ItemIndex.ExtraLife, diosPerPhase.Value);
-                            Debug.Log("ChampionsRingCore - Gave Dio's to " + PlayerCharacterMasterController.instances[i].master.GetBody().GetUserName());
+                            Debug.Log("ChampionsRingCore - Gave Dio's to " + PlayerCharacterMasterController.instances[i].GetDisplayName());
 
                             int itemCount = PlayerCharacterMasterController.instances[i].master.inventory.GetItemCount(ItemIndex.ExtraLife);
                             PlayerCharacterMasterController.instances[i].master.inventory.RemoveItem(ItemIndex.ExtraLife, itemCount);

@@ -25,26 +25,26 @@ namespace ChampionsRingCore
                 {
                     //Get Center of the group.
                     Vector3 center = new Vector3(0f, 0f, 0f);
+                    int counted = 0;
                     // Only connected players with a master and a live body count toward the sum.
                     for (int i = 0; i < PlayerCharacterMasterController.instances.Count; i++)
                     {
                         if (PlayerCharacterMasterController.instances[i].isConnected && !!(bool)PlayerCharacterMasterController.instances[i].master && PlayerCharacterMasterController.instances[i].master.GetBody() != null)
                         {
                             center += PlayerCharacterMasterController.instances[i].master.GetBody().transform.position;
+                            counted++;
                         }
                     }
-                    // This divides by every player instance, including ones skipped above, so with
-                    // two players of whom one has no body, the center ends up halfway between that
-                    // body and the world origin.
-                    center /= PlayerCharacterMasterController.instances.Count;
+                    // Divides by the players counted above; with none, the center stays at the origin.
+                    center /= System.Math.Max(counted, 1);
                     // Raises the spawn point 30 units so the drones appear above the group.
                     center.y += 30f;
                     //Select Event.
                     if (!ChampionsRingCore.forceEvent)
                     {
-                        // Throws when possibleEvents is empty, which happens if every event toggle
-                        // is off while events are enabled.
-                        ChampionsRingCore.currentEvent = ChampionsRingCore.possibleEvents[ChampionsRingCore.eventRNG.RangeInt(0, ChampionsRingCore.possibleEvents.Count)];
+                        // possibleEvents is empty if every event toggle is off while events are
+                        // enabled; then no event runs.
+                        ChampionsRingCore.currentEvent = ChampionsRingCore.possibleEvents.Count > 0 ? ChampionsRingCore.possibleEvents[ChampionsRingCore.eventRNG.RangeInt(0, ChampionsRingCore.possibleEvents.Count)] : ChampionsRingCore.EventIndex.None;
                     }
                     else
                     {
@@ -74,7 +74,7 @@ namespace ChampionsRingCore
                             component.SpawnBody(drone.GetComponent<CharacterMaster>().bodyPrefab, center + new Vector3(0f, 0f, -5f), Quaternion.identity);
                             component.teamIndex = TeamIndex.Monster;
                             component.GetBody().teamComponent.teamIndex = TeamIndex.Monster;
-                            component.GetBody().inventory.SetEquipmentIndex(EquipmentIndex.Fruit);
+                            component.GetBody().inventory.SetEquipmentIndex(EquipmentIndex.Meteor);
                             component.GetBody().inventory.GiveItem(ItemIndex.BoostDamage, 10);
 
                             GameObject droneP2 = Object.Instantiate(drone, center + new Vector3(0f, 0f, 5f), Quaternion.identity);
@@ -83,7 +83,7 @@ namespace ChampionsRingCore
                             component2.SpawnBody(drone.GetComponent<CharacterMaster>().bodyPrefab, center + new Vector3(0f, 0f, 5f), Quaternion.identity);
                             component2.teamIndex = TeamIndex.Monster;
                             component2.GetBody().teamComponent.teamIndex = TeamIndex.Monster;
-                            component2.GetBody().inventory.SetEquipmentIndex(EquipmentIndex.Fruit);
+                            component2.GetBody().inventory.SetEquipmentIndex(EquipmentIndex.Meteor);
                             component2.GetBody().inventory.GiveItem(ItemIndex.BoostDamage, 4);
                             break;
 
@@ -111,13 +111,13 @@ namespace ChampionsRingCore
             On.EntityStates.Missions.Arena.NullWard.Active.OnExit += (orig, self) =>
             {
                 orig(self);
-                // Case 0 has no statements, so the drone event also falls through to the time
-                // reset.
+                // Only the time warp has something to undo.
                 switch ((int)ChampionsRingCore.currentEvent)
                 {
                     case -1:
                         break;
                     case 0:
+                        break;
                     case 1:
                         Chat.SendBroadcastChat(new Chat.SimpleChatMessage { baseToken = "Time returns to normal." });
                         // The reset value is 1.3, not 1.0.

@@ -52,8 +52,11 @@ namespace RoR2
         public Inventory inventory => GetComponent<Inventory>();
         public PlayerCharacterMasterController playerCharacterMasterController => GetComponent<PlayerCharacterMasterController>();
 
-        /// <summary>A dead body stays the master's body, where it fell, until the master respawns.</summary>
-        public CharacterBody GetBody() => bodyInstance;
+        public Vector3 deathFootPosition;
+
+        /// <summary>A dead body stays the master's body, where it fell, until the master respawns
+        /// or the body is destroyed.</summary>
+        public CharacterBody GetBody() => bodyInstance ? bodyInstance : null;
         public GameObject GetBodyObject() => bodyInstance ? bodyInstance.gameObject : null;
         public bool hasBody => bodyInstance;
 
@@ -86,6 +89,7 @@ namespace RoR2
         /// <summary>A body's death: a held Dio's brings it back.</summary>
         internal void OnBodyDeath()
         {
+            deathFootPosition = bodyInstance.footPosition;
             if(inventory.GetItemCount(ItemIndex.ExtraLife) > 0) {
                 RespawnExtraLife();
             }

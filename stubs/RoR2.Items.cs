@@ -21,7 +21,7 @@ namespace RoR2
         ExtraLifeConsumed, HealthDecay, BoostDamage, TonicAffliction
     }
 
-    public enum EquipmentIndex { None = -1, Recycle, Scanner, QuestVolatileBattery, Fruit }
+    public enum EquipmentIndex { None = -1, Recycle, Scanner, QuestVolatileBattery, Fruit, Meteor }
     public enum ItemTier { Tier1, Tier2, Tier3, Lunar, Boss, NoTier }
     public enum ItemTag { Any, Damage, Healing, Utility, WorldUnique }
     public enum BuffIndex { None = -1, Warbanner }
@@ -93,6 +93,8 @@ namespace RoR2
             itemIndex = ItemIndex.None;
             this.equipmentIndex = equipmentIndex;
         }
+
+        public static readonly PickupIndex none = new PickupIndex(ItemIndex.None);
 
         public bool IsLunar() => itemIndex != ItemIndex.None && ItemCatalog.GetItemDef(itemIndex).tier == ItemTier.Lunar;
 

@@ -43,6 +43,13 @@ namespace ChampionsRingCore.Tests
             Assert.True(Game.Player(1).GetBody().healthComponent.alive);
             Assert.Equal("(3.0, 0.0, 0.0)", Game.Player(1).GetBody().transform.position.ToString());
 
+            // A slain body the game has cleaned up: unslay brings the player back where they fell.
+            Game.Command("slay 1");
+            Object.Destroy(Game.Player(1).GetBodyObject());
+            Game.Command("unslay 1");
+            Assert.True(Game.Player(1).GetBody().healthComponent.alive);
+            Assert.Equal("(3.0, 0.0, 0.0)", Game.Player(1).GetBody().transform.position.ToString());
+
             string output = Game.Output(() => { Game.Command("slay 5"); Game.Command("unslay 5"); });
             Assert.Equal(2, output.Split('\n').Count(l => l.Contains("5 is not a valid player number.")));
         }
@@ -93,6 +100,10 @@ namespace ChampionsRingCore.Tests
             string positions = Game.Output(() => Game.Command("pos"));
             Assert.Contains("(0.0, 0.0, 0.0)", positions);
             Assert.Contains("(3.0, 0.0, 0.0)", positions);
+
+            // A player with no body does not stop the list.
+            Object.Destroy(Game.Player(0).GetBodyObject());
+            Assert.Contains("(3.0, 0.0, 0.0)", Game.Output(() => Game.Command("pos")));
         }
 
         [Fact]

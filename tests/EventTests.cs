@@ -23,6 +23,16 @@ namespace ChampionsRingCore.Tests
             Assert.Contains("[Chat] Time returns to normal.", end);
             Assert.Equal(1.3f, Time.timeScale);
             Assert.Equal(ChampionsRingCore.EventIndex.None, ChampionsRingCore.currentEvent);
+
+            // Both event toggles off leave the pool empty: no event runs and the ward goes on.
+            var pool = ChampionsRingCore.possibleEvents.ToList();
+            ChampionsRingCore.possibleEvents.Clear();
+            try {
+                Assert.Contains("No event Index", Game.Output(() => ward.SetNextState(new Active())));
+                Assert.Equal(ChampionsRingCore.EventIndex.None, ChampionsRingCore.currentEvent);
+            } finally {
+                ChampionsRingCore.possibleEvents.AddRange(pool);
+            }
         }
 
         [Fact]
@@ -37,9 +47,9 @@ namespace ChampionsRingCore.Tests
             Assert.Equal(2, drones.Length);
             Assert.Equal(new[] { "(1.5, 30.0, -5.0)", "(1.5, 30.0, 5.0)" }, drones.Select(d => d.GetBody().transform.position.ToString()));
             Assert.Equal(new[] { 10, 4 }, drones.Select(d => d.inventory.GetItemCount(ItemIndex.BoostDamage)));
-            Assert.All(drones, d => Assert.Equal((TeamIndex.Monster, EquipmentIndex.Fruit), (d.GetBody().teamComponent.teamIndex, d.inventory.currentEquipmentIndex)));
+            Assert.All(drones, d => Assert.Equal((TeamIndex.Monster, EquipmentIndex.Meteor), (d.GetBody().teamComponent.teamIndex, d.inventory.currentEquipmentIndex)));
             Assert.Equal(4, ShareSuite.ShareSuite.VoidFieldLootCredit.Value);
-            ward.SetNextState(new EntityStates.Idle());
+            Assert.DoesNotContain("Time returns to normal.", Game.Output(() => ward.SetNextState(new EntityStates.Idle())));
 
             Game.Command("force_event 1");
             string warp = Game.Output(() => ward.SetNextState(new Active()));

@@ -132,6 +132,9 @@ namespace ChampionsRingCore.Tests
             Assert.Equal((0, 0, 1), state());
             slot.PerformEquipmentAction(EquipmentIndex.Recycle);
             Assert.Equal((0, 0, 1), state());
+
+            // Nothing under the aim: the use fails and nothing throws.
+            Assert.False(Aim(Vector3.zero, Vector3.up).PerformEquipmentAction(EquipmentIndex.Recycle));
         }
 
         [Fact]

@@ -232,6 +232,8 @@ namespace ChampionsRingCore.Tests
             var moon = new GameObject("Moon").AddComponent<EntityStateMachine>();
             moon.SetNextState(new Phase1());
             Assert.Equal((1, 1), (Count(0, I.ExtraLife), Count(1, I.ExtraLife)));
+            // A player with no body does not stop the players after them.
+            Object.Destroy(Game.Player(0).GetBodyObject());
             moon.SetNextState(new Phase2());
             moon.SetNextState(new Phase3());
             moon.SetNextState(new Phase4());
