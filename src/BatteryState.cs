@@ -15,18 +15,18 @@ namespace ChampionsRingCore
             base.OnEnter();
             // With no attached body there is no position, attacker or user name to use, so nothing
             // fires.
-            if ((bool)!base.networkedBodyAttachment.attachedBody)
+            if (!base.networkedBodyAttachment.attachedBody)
             {
                 return;
             }
             // Damage stays 0 when no health component is found; the blast still fires and pushes
             // but deals nothing.
-            float num = 0.0f;
-            if ((bool)(Object)base.attachedHealthComponent)
+            float damage = 0.0f;
+            if (base.attachedHealthComponent)
             {
                 // Ten times the holder's full combined health, e.g. 500 health plus 200 shield
                 // gives 7000 damage.
-                num = base.attachedHealthComponent.fullCombinedHealth * 10f;
+                damage = base.attachedHealthComponent.fullCombinedHealth * 10f;
             }
             Vector3 corePosition = base.networkedBodyAttachment.attachedBody.corePosition;
             // The effect scale carries an extra factor of 10000 that the hit radius does not, so
@@ -38,18 +38,18 @@ namespace ChampionsRingCore
 
             }, true);
             Debug.Log("ChampionsRingCore - Detonating fuel array...");
-            Debug.Log((object)EntityStates.QuestVolatileBattery.CountDown.explosionEffectPrefab);
+            Debug.Log(EntityStates.QuestVolatileBattery.CountDown.explosionEffectPrefab);
             // No falloff and AlwaysHitSelf, so the holder takes the full damage too;
             // TeamIndex.None lets it hit every team.
-            BlastAttack ba = new BlastAttack()
+            BlastAttack blastAttack = new BlastAttack()
             {
                 position = corePosition + Random.onUnitSphere,
                 radius = EntityStates.QuestVolatileBattery.CountDown.explosionRadius * ChampionsRingCore.radiusMult.Value,
                 falloffModel = BlastAttack.FalloffModel.None,
                 attacker = base.networkedBodyAttachment.attachedBodyObject,
-                inflictor = ((Component)base.networkedBodyAttachment).gameObject,
+                inflictor = base.networkedBodyAttachment.gameObject,
                 damageColorIndex = DamageColorIndex.Bleed,
-                baseDamage = num,
+                baseDamage = damage,
                 baseForce = 5000f,
                 bonusForce = Vector3.zero,
                 attackerFiltering = AttackerFiltering.AlwaysHitSelf,
@@ -58,13 +58,13 @@ namespace ChampionsRingCore
                 procCoefficient = 1f,
                 teamIndex = TeamIndex.None
             };
-            ba.Fire();
-            outer.SetNextState((EntityStates.EntityState)new EntityStates.Idle());
+            blastAttack.Fire();
+            outer.SetNextState(new EntityStates.Idle());
             // Outside the bazaar the item is also removed from the holder; inside it only the chat
             // line differs.
             if (!ChampionsRingCore.inBazaar)
             {
-                Chat.SendBroadcastChat((Chat.ChatMessageBase)new Chat.SimpleChatMessage()
+                Chat.SendBroadcastChat(new Chat.SimpleChatMessage()
                 {
                     baseToken = "<style=cDeath>" + base.networkedBodyAttachment.attachedBody.GetUserName() + " <style=cDeath>lost the fuel array!</style></style>"
                 });
@@ -72,7 +72,7 @@ namespace ChampionsRingCore
             }
             else
             {
-                Chat.SendBroadcastChat((Chat.ChatMessageBase)new Chat.SimpleChatMessage()
+                Chat.SendBroadcastChat(new Chat.SimpleChatMessage()
                 {
                     baseToken = "<style=cDeath>" + base.networkedBodyAttachment.attachedBody.GetUserName() + " <style=cDeath>commited suicide.</style></style>"
                 });
