@@ -29,7 +29,7 @@ namespace ChampionsRingCore
                     // Only connected players with a master and a live body count toward the sum.
                     for (int i = 0; i < PlayerCharacterMasterController.instances.Count; i++)
                     {
-                        if (PlayerCharacterMasterController.instances[i].isConnected && !!(bool)PlayerCharacterMasterController.instances[i].master && PlayerCharacterMasterController.instances[i].master.GetBody() != null)
+                        if (PlayerCharacterMasterController.instances[i].isConnected && PlayerCharacterMasterController.instances[i].master && PlayerCharacterMasterController.instances[i].master.GetBody() != null)
                         {
                             center += PlayerCharacterMasterController.instances[i].master.GetBody().transform.position;
                             counted++;
@@ -53,13 +53,13 @@ namespace ChampionsRingCore
                         ChampionsRingCore.forceEvent = false;
                     }
                     //Execute Event.
-                    switch ((int)ChampionsRingCore.currentEvent)
+                    switch (ChampionsRingCore.currentEvent)
                     {
-                        case -1:
+                        case ChampionsRingCore.EventIndex.None:
                             Debug.Log("ChampionsRingCore - No event Index");
                             break;
 
-                        case 0:
+                        case ChampionsRingCore.EventIndex.MeteorDrone:
                             //MeteorDrone.
                             Chat.SendBroadcastChat(new Chat.SimpleChatMessage { baseToken = "The weak should fear the strong." }); // Notification
                             // Each event adds one share credit to ShareSuite's void field loot.
@@ -69,25 +69,25 @@ namespace ChampionsRingCore
                             // The two drones are placed 10 units apart along z. The first gets 10
                             // BoostDamage stacks and the second gets 4.
                             GameObject droneP1 = Object.Instantiate(drone, center + new Vector3(0f, 0f, -5f), Quaternion.identity);
-                            CharacterMaster component = droneP1.GetComponent<CharacterMaster>();
+                            CharacterMaster masterP1 = droneP1.GetComponent<CharacterMaster>();
                             NetworkServer.Spawn(droneP1);
-                            component.SpawnBody(drone.GetComponent<CharacterMaster>().bodyPrefab, center + new Vector3(0f, 0f, -5f), Quaternion.identity);
-                            component.teamIndex = TeamIndex.Monster;
-                            component.GetBody().teamComponent.teamIndex = TeamIndex.Monster;
-                            component.GetBody().inventory.SetEquipmentIndex(EquipmentIndex.Meteor);
-                            component.GetBody().inventory.GiveItem(ItemIndex.BoostDamage, 10);
+                            masterP1.SpawnBody(drone.GetComponent<CharacterMaster>().bodyPrefab, center + new Vector3(0f, 0f, -5f), Quaternion.identity);
+                            masterP1.teamIndex = TeamIndex.Monster;
+                            masterP1.GetBody().teamComponent.teamIndex = TeamIndex.Monster;
+                            masterP1.GetBody().inventory.SetEquipmentIndex(EquipmentIndex.Meteor);
+                            masterP1.GetBody().inventory.GiveItem(ItemIndex.BoostDamage, 10);
 
                             GameObject droneP2 = Object.Instantiate(drone, center + new Vector3(0f, 0f, 5f), Quaternion.identity);
-                            CharacterMaster component2 = droneP2.GetComponent<CharacterMaster>();
+                            CharacterMaster masterP2 = droneP2.GetComponent<CharacterMaster>();
                             NetworkServer.Spawn(droneP2);
-                            component2.SpawnBody(drone.GetComponent<CharacterMaster>().bodyPrefab, center + new Vector3(0f, 0f, 5f), Quaternion.identity);
-                            component2.teamIndex = TeamIndex.Monster;
-                            component2.GetBody().teamComponent.teamIndex = TeamIndex.Monster;
-                            component2.GetBody().inventory.SetEquipmentIndex(EquipmentIndex.Meteor);
-                            component2.GetBody().inventory.GiveItem(ItemIndex.BoostDamage, 4);
+                            masterP2.SpawnBody(drone.GetComponent<CharacterMaster>().bodyPrefab, center + new Vector3(0f, 0f, 5f), Quaternion.identity);
+                            masterP2.teamIndex = TeamIndex.Monster;
+                            masterP2.GetBody().teamComponent.teamIndex = TeamIndex.Monster;
+                            masterP2.GetBody().inventory.SetEquipmentIndex(EquipmentIndex.Meteor);
+                            masterP2.GetBody().inventory.GiveItem(ItemIndex.BoostDamage, 4);
                             break;
 
-                        case 1:
+                        case ChampionsRingCore.EventIndex.TimeDistort:
                             //Time Warp.
                             Chat.SendBroadcastChat(new Chat.SimpleChatMessage { baseToken = "Time Warps around you." });
                             ShareSuite.ShareSuite.VoidFieldLootCredit.Value++;
@@ -112,13 +112,13 @@ namespace ChampionsRingCore
             {
                 orig(self);
                 // Only the time warp has something to undo.
-                switch ((int)ChampionsRingCore.currentEvent)
+                switch (ChampionsRingCore.currentEvent)
                 {
-                    case -1:
+                    case ChampionsRingCore.EventIndex.None:
                         break;
-                    case 0:
+                    case ChampionsRingCore.EventIndex.MeteorDrone:
                         break;
-                    case 1:
+                    case ChampionsRingCore.EventIndex.TimeDistort:
                         Chat.SendBroadcastChat(new Chat.SimpleChatMessage { baseToken = "Time returns to normal." });
                         // The reset value is 1.3, not 1.0.
                         Console.instance.SubmitCmd(PlayerCharacterMasterController.instances[0].networkUser, "time_scale 1.3");
