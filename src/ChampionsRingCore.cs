@@ -293,7 +293,7 @@ namespace ChampionsRingCore
                 }
                 // Console commands are sent as player 0, so at least one player must exist.
                 Console.instance.SubmitCmd(PlayerCharacterMasterController.instances[0].networkUser, "run_set_stages_cleared " + (bazaarVisitNumber * 2).ToString());
-                Run.instance.SetRunStopwatch((float)((bazaarVisitNumber - 1) * 900 + 300));
+                Run.instance.SetRunStopwatch((bazaarVisitNumber - 1) * 900 + 300);
                 Debug.Log("ChampionsRingCore - Bazaar number is now " + bazaarVisitNumber.ToString());
             } catch (Exception e) {
                 Debug.Log("ChampionsRingCore - Command error:");
@@ -362,8 +362,7 @@ namespace ChampionsRingCore
         {
             try {
                 if(args.Count > 0) {
-                    if((Object)ArenaMissionController.instance) {
-                        int clearModifier = args.GetArgInt(0) - cellVentsCompleted;
+                    if(ArenaMissionController.instance) {
                         // clearedRounds is both a property and a backing field on the controller,
                         // and both are written.
                         ArenaMissionController.instance.SetPropertyValue<int>("clearedRounds", args.GetArgInt(0) - 1);
@@ -773,7 +772,7 @@ namespace ChampionsRingCore
                     if (parse.Substring(i, 1) == ";") {
                         for (int j = i + 1; j < parse.Length; j++) {
                             if (parse.Substring(j, 1) == ";") {
-                                Debug.Log("Parsing Item ID - " + parse.Substring(i + 1, j - i - 1).ToString());
+                                Debug.Log("Parsing Item ID - " + parse.Substring(i + 1, j - i - 1));
                                 Debug.Log("Parsed ID as ItemIndex - " + (ItemIndex)Int32.Parse(parse.Substring(i + 1, j - i - 1)));
                                 championTierItems[count] = (ItemIndex)Int32.Parse(parse.Substring(i + 1, j - i - 1));
                                 count++;
@@ -806,7 +805,7 @@ namespace ChampionsRingCore
                     if (parse.Substring(i, 1) == ";") {
                         for (int j = i + 1; j < parse.Length; j++) {
                             if (parse.Substring(j, 1) == ";") {
-                                Debug.Log("Parsing Item ID - " + parse.Substring(i + 1, j - i - 1).ToString());
+                                Debug.Log("Parsing Item ID - " + parse.Substring(i + 1, j - i - 1));
                                 Debug.Log("Parsed ID as ItemIndex - " + (ItemIndex)Int32.Parse(parse.Substring(i + 1, j - i - 1)));
                                 championTierItemsEnemy[count] = (ItemIndex)Int32.Parse(parse.Substring(i + 1, j - i - 1));
                                 count++;
@@ -1156,7 +1155,7 @@ namespace ChampionsRingCore
             On.RoR2.GenericPickupController.AttemptGrant += (orig, self, cb) => 
             {
                 TeamComponent component = cb.GetComponent<TeamComponent>();
-                if((bool)(Object)component && component.teamIndex == TeamIndex.Player) {
+                if(component && component.teamIndex == TeamIndex.Player) {
                     PickupDef pickupDef = PickupCatalog.GetPickupDef(self.pickupIndex);
                     if(pickupDef.itemIndex != ItemIndex.None) {
                         // A player picking up a Gouge hands one to every player who has none. The
@@ -1270,7 +1269,6 @@ namespace ChampionsRingCore
                     float Z = -35.0f;
                     SpawnCard barrelSpawner = Resources.Load<SpawnCard>("SpawnCards/InteractableSpawnCard/iscEquipmentBarrel");
                     barrelSpawner.prefab.GetComponent<PurchaseInteraction>().cost = 0;
-                    int g = 0;
                     for(int i = 0; i < ChampionsRingCore.equipmentCount; i++) {
                         // Barrels form rows of ten. Each barrel steps X by −2.5 and Z by +1.75,
                         // and each new row jumps +25.5 in X and −14.5 in Z. After ten barrels X is
@@ -1282,7 +1280,6 @@ namespace ChampionsRingCore
                         barrelSpawner.DoSpawn(new Vector3(X, -26f, Z), Quaternion.Euler(new Vector3(0f, 0f, 0f)), new DirectorSpawnRequest(barrelSpawner, placementRule, new Xoroshiro128Plus(0uL)));
                         X = X - 2.5f;
                         Z = Z + 1.75f;
-                        g = g + 25;
                     }
                     // Dropping the bonus here means bonusEquipment applies only to the first
                     // bazaar. Focus and Beads terminals add to the count again later.
@@ -1455,7 +1452,6 @@ namespace ChampionsRingCore
 
                     GenericPickupController pickupController = self.InvokeMethod<GenericPickupController>("FindPickupController", self.InvokeMethod<Ray>("GetAimRay"), 10f, 30f, true, (self.equipmentIndex == EquipmentIndex.Recycle));
                     PickupIndex recycleItem = pickupController ? pickupController.pickupIndex : PickupIndex.none;
-                    bool a = true;
 
                     // Recycling a lunar pickup is refused by reporting the activation as
                     // unsuccessful.
@@ -1829,7 +1825,7 @@ namespace ChampionsRingCore
             buffWard.expires = true;
             buffWard.interval = 0.2f;
             buffWard.Networkradius = warbanner.GetComponent<BuffWard>().Networkradius;
-            buffWard.expireDuration = System.Convert.ToSingle(bannerTime);
+            buffWard.expireDuration = bannerTime;
             // Each spawned copy scales itself, indicator included, by its radius over this one.
             SyncWardSize syncWardSize = newObject.AddComponent<SyncWardSize>();
             syncWardSize.target = newObject;
