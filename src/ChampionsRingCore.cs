@@ -73,11 +73,11 @@ namespace ChampionsRingCore
                                                     + ";" + 75 + ";" + 80 + ";" + 112 + ";"
                                                     + 90 + ";" + 111 + ";" + 43 + ";";
         public static ConfigEntry<string> championTiers = CustomConfigFile.Bind<string>("Champions Ring Config", "Champion Tier Items", championTierDefault, "Items that are treated as Champion Tier. Seperate with ;. Make sure you update the maximum if you go over 20. Uses Item ID Numbers : https://github.com/risk-of-thunder/R2Wiki/wiki/Item-&-Equipment-IDs-and-Names");
-        public static string championTierDefault2 = ";" + 49 + ";" + 120 + ";" + 35 + ";"
+        public static string championTierEnemyDefault = ";" + 49 + ";" + 120 + ";" + 35 + ";"
                                                     + 82 + ";" + 96 + ";" + 2 + ";"
                                                     + 35 + ";" + 38 + ";" + 97 + ";"
                                                     + 112 + ";" + 43 + ";";
-        public static ConfigEntry<string> championTiersEnemy = CustomConfigFile.Bind<string>("Champions Ring Config.MissionController", "Champion Tier Enemy Items", championTierDefault2, "Champion Tier items enemies can recieve. Remove from this list to ban enemies from recieving them");
+        public static ConfigEntry<string> championTiersEnemy = CustomConfigFile.Bind<string>("Champions Ring Config.MissionController", "Champion Tier Enemy Items", championTierEnemyDefault, "Champion Tier items enemies can recieve. Remove from this list to ban enemies from recieving them");
 
         public static ConfigEntry<int> customChampionTier1 = CustomConfigFile.Bind<int>("Champions Ring Config", "Custom Item Champion Tier 1", 127, "ID of custom item to make champion tier");
         public static ConfigEntry<int> customChampionTier2 = CustomConfigFile.Bind<int>("Champions Ring Config", "Custom Item Champion Tier 2", 140, "ID of custom item to make champion tier");
@@ -528,10 +528,10 @@ namespace ChampionsRingCore
         [ConCommand(commandName = "AMC", flags = ConVarFlags.ExecuteOnServer, helpText = "Usage: AMC - (TESTING!: NOT FOR USE IN NORMAL GAMES)")]
         static void CreateAMC(ConCommandArgs args)
         {
-            GameObject ArenaMissionController = Resources.Load<GameObject>("prefabs/networkedobjects/missioncontroller/ArenaMissionController");
-            GameObject myGameObject = GameObject.Instantiate(ArenaMissionController);
-            myGameObject.transform.position = new Vector3(0, 0, 0);
-            NetworkServer.Spawn(myGameObject);
+            GameObject missionControllerPrefab = Resources.Load<GameObject>("prefabs/networkedobjects/missioncontroller/ArenaMissionController");
+            GameObject missionController = GameObject.Instantiate(missionControllerPrefab);
+            missionController.transform.position = new Vector3(0, 0, 0);
+            NetworkServer.Spawn(missionController);
             Debug.Log("Spawned AMC succesfully!");
         }
         /// <summary>
@@ -977,9 +977,9 @@ namespace ChampionsRingCore
                         placementMode = DirectorPlacementRule.PlacementMode.Direct,
                         position = new Vector3(0f, 0f, 0f)
                     };
-                    SpawnCard healingShrineSpawnCard2 = Resources.Load<SpawnCard>("SpawnCards/InteractableSpawnCard/iscShrineChance");
-                    healingShrineSpawnCard2.prefab.GetComponent<PurchaseInteraction>().cost = 0;
-                    healingShrineSpawnCard2.DoSpawn(self.outer.GetComponentInParent<BuffWard>().gameObject.transform.position + new Vector3(-10, 7, -10), Quaternion.Euler(new Vector3(0f, 0f, 0f)), new DirectorSpawnRequest(healingShrineSpawnCard2, placementRule, new Xoroshiro128Plus(0uL)));
+                    SpawnCard chanceShrineSpawnCard = Resources.Load<SpawnCard>("SpawnCards/InteractableSpawnCard/iscShrineChance");
+                    chanceShrineSpawnCard.prefab.GetComponent<PurchaseInteraction>().cost = 0;
+                    chanceShrineSpawnCard.DoSpawn(self.outer.GetComponentInParent<BuffWard>().gameObject.transform.position + new Vector3(-10, 7, -10), Quaternion.Euler(new Vector3(0f, 0f, 0f)), new DirectorSpawnRequest(chanceShrineSpawnCard, placementRule, new Xoroshiro128Plus(0uL)));
                 }
 
 
@@ -1001,11 +1001,11 @@ namespace ChampionsRingCore
                     // master in the catalog.
                     GameObject masterPrefab = MasterCatalog.FindMasterPrefab("ScavLunar" + bazaarVisitNumber + "Master");
 
-                    GameObject myGameObject = GameObject.Instantiate(masterPrefab, bossSpawnPos, Quaternion.identity);
+                    GameObject bossObject = GameObject.Instantiate(masterPrefab, bossSpawnPos, Quaternion.identity);
 
-                    CharacterMaster component = myGameObject.GetComponent<CharacterMaster>();
-                    NetworkServer.Spawn(myGameObject);
-                    component.SpawnBody(masterPrefab.GetComponent<CharacterMaster>().bodyPrefab, bossSpawnPos, Quaternion.identity);
+                    CharacterMaster bossMaster = bossObject.GetComponent<CharacterMaster>();
+                    NetworkServer.Spawn(bossObject);
+                    bossMaster.SpawnBody(masterPrefab.GetComponent<CharacterMaster>().bodyPrefab, bossSpawnPos, Quaternion.identity);
                 }
 
                 Debug.Log("ChampionsRingCore - Excecuted OnEnter() code successfully!");
@@ -1082,13 +1082,13 @@ namespace ChampionsRingCore
                     return;
                 }
 
-                CharacterBody component = activator.GetComponent<CharacterBody>();
-                if(!component) {
+                CharacterBody body = activator.GetComponent<CharacterBody>();
+                if(!body) {
                     Debug.Log("No body.");
                     return;
                 }
 
-                Inventory inventory = component.inventory;
+                Inventory inventory = body.inventory;
                 if(!inventory) {
                     Debug.Log("No inventory.");
                     return;
@@ -1098,14 +1098,14 @@ namespace ChampionsRingCore
                     ItemIndex itemIndex = inventory.itemAcquisitionOrder[i];
                     ItemDef itemDef = ItemCatalog.GetItemDef(itemIndex);
                     PickupIndex pickupIndex = PickupCatalog.FindPickupIndex(itemIndex);
-                    bool a = true;
+                    bool notChampionTier = true;
                     for(int j = 0; j < championTierItems.Length; j++) {
                         if(itemIndex == championTierItems[j]) {
-                            a = false;
+                            notChampionTier = false;
                             break;
                         }
                     }
-                    if((((itemDef.tier == ItemTier.Lunar && scrapLunars && a) || (itemDef.tier == ItemTier.Tier3 && scrapReds) || scrapAny || (scrapPSG && itemIndex == ItemIndex.PersonalShield)) && !itemDef.hidden && itemDef.DoesNotContainTag(ItemTag.WorldUnique))) {
+                    if((((itemDef.tier == ItemTier.Lunar && scrapLunars && notChampionTier) || (itemDef.tier == ItemTier.Tier3 && scrapReds) || scrapAny || (scrapPSG && itemIndex == ItemIndex.PersonalShield)) && !itemDef.hidden && itemDef.DoesNotContainTag(ItemTag.WorldUnique))) {
                         PickupPickerController.Option item = new PickupPickerController.Option {
                             available = true,
                             pickupIndex = pickupIndex
@@ -1138,13 +1138,13 @@ namespace ChampionsRingCore
                 // With more than one player, drops of champion-tier items that are also lunar
                 // pickups are suppressed. Solo runs always drop.
                 if(PlayerCharacterMasterController.instances.Count > 1) {
-                    bool a = true;
+                    bool dropAllowed = true;
                     for(int i = 0; i < championTierItems.Length; i++) {
                         if(pickupIndex.itemIndex == championTierItems[i] && pickupIndex.IsLunar()) {
-                            a = false;
+                            dropAllowed = false;
                         }
                     }
-                    if(a) {
+                    if(dropAllowed) {
                         orig(pickupIndex, position, velocity);
                     }
                 } else {
@@ -1154,8 +1154,8 @@ namespace ChampionsRingCore
 
             On.RoR2.GenericPickupController.AttemptGrant += (orig, self, cb) => 
             {
-                TeamComponent component = cb.GetComponent<TeamComponent>();
-                if(component && component.teamIndex == TeamIndex.Player) {
+                TeamComponent teamComponent = cb.GetComponent<TeamComponent>();
+                if(teamComponent && teamComponent.teamIndex == TeamIndex.Player) {
                     PickupDef pickupDef = PickupCatalog.GetPickupDef(self.pickupIndex);
                     if(pickupDef.itemIndex != ItemIndex.None) {
                         // A player picking up a Gouge hands one to every player who has none. The
@@ -1429,15 +1429,15 @@ namespace ChampionsRingCore
                 // hits, then still runs orig. A miss returns false without calling orig.
                 if(equipmentDef == EquipmentIndex.Scanner && ChampionsRingCore.useRadarWard) {
                     Ray aimRay = new Ray(self.GetFieldValue<InputBankTest>("inputBank").aimOrigin, self.GetFieldValue<InputBankTest>("inputBank").aimDirection);
-                    float blinkDistance = 100000f;
+                    float maxDistance = 100000f;
                     RaycastHit raycastHit;
-                    if(Physics.Raycast(aimRay, out raycastHit, blinkDistance, LayerIndex.world.mask, QueryTriggerInteraction.Ignore)) {
-                        GameObject myGameObject = GameObject.Instantiate(scannerWard, raycastHit.point, Util.QuaternionSafeLookRotation(raycastHit.normal, Vector3.forward));
+                    if(Physics.Raycast(aimRay, out raycastHit, maxDistance, LayerIndex.world.mask, QueryTriggerInteraction.Ignore)) {
+                        GameObject wardObject = GameObject.Instantiate(scannerWard, raycastHit.point, Util.QuaternionSafeLookRotation(raycastHit.normal, Vector3.forward));
                         // Ward radius is multiplied by one plus the user's (ItemIndex)101 count,
                         // so two copies make it three times as large.
-                        myGameObject.GetComponent<BuffWard>().Networkradius *= self.characterBody.inventory.GetItemCount((ItemIndex)101) + 1;
-                        myGameObject.GetComponent<TeamFilter>().SetTeamServer(ChampionsRingCore.scannerBuffTeam);
-                        NetworkServer.Spawn(myGameObject);
+                        wardObject.GetComponent<BuffWard>().Networkradius *= self.characterBody.inventory.GetItemCount((ItemIndex)101) + 1;
+                        wardObject.GetComponent<TeamFilter>().SetTeamServer(ChampionsRingCore.scannerBuffTeam);
+                        NetworkServer.Spawn(wardObject);
                     } else {
                         return false;
                     }
@@ -1587,11 +1587,11 @@ namespace ChampionsRingCore
                 return orig(self, interactor);
             };
 
-            On.RoR2.PurchaseInteraction.GetInteractability += (orig, self, interctor) => {
+            On.RoR2.PurchaseInteraction.GetInteractability += (orig, self, interactor) => {
                 if(self.costType == CostTypeIndex.Equipment) {
                     return Interactability.Disabled;
                 }
-                return orig(self, interctor);
+                return orig(self, interactor);
             };
 
             // Route every exit that would use the run's next stage. Bazaar goes to arena. Anywhere
@@ -1762,7 +1762,7 @@ namespace ChampionsRingCore
                     // first unused pickup display so players can see it.
                     if (item == ItemIndex.TitanGoldDuringTP) {
                         //handled seperately for safety
-                        PickupIndex vitalsIndex = new PickupIndex(ItemIndex.ExtraLife);
+                        PickupIndex extraLifeIndex = new PickupIndex(ItemIndex.ExtraLife);
                         inventory.GiveItem(ItemIndex.ExtraLife);
                         //Update miniboss item display to reflect what they have
                         for (int j = 0; j < self.pickupDisplays.Length; j++) {
@@ -1771,7 +1771,7 @@ namespace ChampionsRingCore
                             // once.
                             if (!pickupDisplay.enabled) {
                                 pickupDisplay.enabled = true;
-                                pickupDisplay.SetPickupIndex(vitalsIndex);
+                                pickupDisplay.SetPickupIndex(extraLifeIndex);
                                 break;
                             }
                         }
@@ -1804,18 +1804,18 @@ namespace ChampionsRingCore
             newObject.AddComponent<TeamFilter>();
             Debug.Log("ChampionsRingCore - Added NewtworkIdentity and TeamFilter...");
 
-            GameObject indictator = new GameObject("ScannerWardBaseIndicator");
-            indictator.transform.parent = newObject.transform;
+            GameObject indicator = new GameObject("ScannerWardBaseIndicator");
+            indicator.transform.parent = newObject.transform;
 
             //setting the scale essentially sets the size of the ward
             newObject.transform.localScale *= warbanner.GetComponent<BuffWard>().Networkradius * 2;
 
-            indictator.AddComponent<MeshFilter>().mesh = warbanner.transform.Find("Indicator").Find("IndicatorSphere").GetComponentInChildren<MeshFilter>().mesh;
-            indictator.AddComponent<MeshRenderer>().material = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Networkedobjects/NullSafeWard").transform.Find("Indicator").Find("IndicatorSphere").GetComponentInChildren<MeshRenderer>().material);
+            indicator.AddComponent<MeshFilter>().mesh = warbanner.transform.Find("Indicator").Find("IndicatorSphere").GetComponentInChildren<MeshFilter>().mesh;
+            indicator.AddComponent<MeshRenderer>().material = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/Networkedobjects/NullSafeWard").transform.Find("Indicator").Find("IndicatorSphere").GetComponentInChildren<MeshRenderer>().material);
             // Tints the copied material blue so these wards look different from the originals.
-            indictator.GetComponent<MeshRenderer>().material.SetVector("_TintColor", new Vector4(0, 0, 1, 0.9f));
+            indicator.GetComponent<MeshRenderer>().material.SetVector("_TintColor", new Vector4(0, 0, 1, 0.9f));
 
-            Debug.Log("ChampionsRingCore - Created Indicator Prefab! - " + indictator);
+            Debug.Log("ChampionsRingCore - Created Indicator Prefab! - " + indicator);
 
             BuffWard buffWard = newObject.AddComponent<BuffWard>();
             buffWard.buffType = scannerBuffType;

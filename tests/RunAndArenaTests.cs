@@ -287,7 +287,7 @@ namespace ChampionsRingCore.Tests
                     Assert.Equal(shown, arena.pickupDisplays.Select(d => d.enabled && d.pickupIndex.itemIndex == I.ExtraLife));
                 }
                 Assert.Equal((2, 2), (arena.inventory.GetItemCount(I.TitanGoldDuringTP), arena.inventory.GetItemCount(I.ExtraLife)));
-            } finally { C.championTiersEnemy.Value = C.championTierDefault2; }
+            } finally { C.championTiersEnemy.Value = C.championTierEnemyDefault; }
         }
     }
 }
